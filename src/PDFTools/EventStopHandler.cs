@@ -1,0 +1,9 @@
+using System;
+
+namespace PDFTools
+{
+    /// <summary>
+    /// Callback signature; the stop flag's meaning is set by each raiser and handler.
+    /// </summary>
+    public delegate void EventStopHandler(Object sender, Boolean stop);
+}
