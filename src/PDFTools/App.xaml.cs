@@ -119,7 +119,7 @@ namespace PDFTools
 
             Win32API.SetProcessDpiAwarenessContext(-4);     // Unaware
             base.OnStartup(e);
-            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            ShutdownMode = ShutdownMode.OnLastWindowClose;
 
             // カレントパス保存
             CurrentPath = Environment.CurrentDirectory;
@@ -142,7 +142,8 @@ namespace PDFTools
             bool isName = false;
             bool isClose = false;
             ImageType imageType = ImageType.UNKNOWN;
-            foreach (string arg in Libs.ArgumentSplit(e.Args, ArgsURL, out string doubleCommand))
+            string[] args = Libs.ArgumentSplit(e.Args, ArgsURL, out string doubleCommand);
+            foreach (string arg in args)
             {
                 string argl = arg.ToLower();
                 if (isAppFirst)
@@ -359,10 +360,11 @@ namespace PDFTools
                 Libs.CopyModuleIcon(PDFToolIcon, "pack://application:,,,/Resource/PDFTools.ico", false);
                 Libs.CopyModuleIcon(IMGConvIcon, "pack://application:,,,/Resource/ImageConv.ico", false);
             }
-            PopupRing.Tip = PDFTools.Properties.Resources.T_Stop;
+            PopupRing.TipMsg = PDFTools.Properties.Resources.T_Stop;
 
             // 設定情報ロード
             Settings.Default.LoadSetting();
+            ImgType = (ImageType)Settings.Default.ImageType;   // 画像処理アプリ（F5 で開く場合も）
 
             // 上書きの有無（ランチャ設定がない場合は、レジストリ値を優先）
             OverWrite = 0 == over ? Settings.Default.OverWrite : 0 < over;
@@ -407,6 +409,7 @@ namespace PDFTools
             {
                 // A raw tool run never opens a window; the tool's return code becomes the process
                 // exit code.
+                Environment.CurrentDirectory = CurrentPath;     // 相対パスは起動時のフォルダー基準
                 int code = Command(vCMDList);
                 Current.Shutdown(code);
                 return;
@@ -455,7 +458,7 @@ namespace PDFTools
         /// Reuses the open window of the given kind, or opens one; a null list only brings it
         /// forward. All exceptions are swallowed, so the caller gets no error.
         /// </summary>
-        public static async Task Convert(AppType app, List<string>? files)
+        public static async Task Convert(AppType app, List<string>? files = null)
         {
             try
             {
@@ -494,7 +497,8 @@ namespace PDFTools
                     {   // メインウィンドウ無し の場合は、表示する
                         win = new Thumbnail();
                         win.Show();
-                        win.RunAfterShown();
+                        if (null == files)     // ファイル指定時はフォルダー走査しない
+                            win.RunAfterShown();
                     }
                     win.Focus();
                     if (null == files)
@@ -634,14 +638,14 @@ namespace PDFTools
                     // Each failed run overwrites the same PdfCommand.txt and PdfError.txt in
                     // OutPath and opens them with the default handler.
                     File.Copy(_stdTemp, outFile, true);
-                    _ = Process.Start(outFile);
+                    _ = Process.Start(new ProcessStartInfo(outFile) { UseShellExecute = true });
                 }
                 FileInfo errInfo = new FileInfo(_errTemp);
                 if (!quietMode && 0 < errInfo.Length)
                 {
                     string errFile = OutPath + "\\PdfError.txt";
                     File.Copy(_errTemp, errFile, true);
-                    _ = Process.Start(errFile);
+                    _ = Process.Start(new ProcessStartInfo(errFile) { UseShellExecute = true });
                 }
 
                 ecode = code;

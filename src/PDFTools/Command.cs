@@ -220,9 +220,9 @@ namespace PDFTools
             string other = Other.Text.Trim();
             string arg = string.Empty;
 
-            // Only a text box named like a tool has an index in the settings. The file and Other
-            // boxes get -1 and leave the option part blank.
-            int idx = Array.FindIndex(Properties.Settings.Default.CmdOption, x => x.Name == tb.Name);
+            // Only an OptionN box has an index in the settings, N-1 (see GetOption). The file and
+            // Other boxes get -1 and leave the option part blank.
+            int idx = tb.Name.StartsWith("Option") ? int.Parse(tb.Name.Substring(6)) - 1 : -1;
             if (0 <= idx) {
                 // Edits in another tool's box leave the tooltip alone, so it always shows the
                 // selected tool's command line.

@@ -123,7 +123,7 @@ namespace PDFTools
       try
       {
         if(File.Exists(_logFile))
-          Process.Start(_logFile);
+          Process.Start(new ProcessStartInfo(_logFile) { UseShellExecute = true });
       }
       catch { }
     } // LogOpen

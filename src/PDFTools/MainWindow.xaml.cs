@@ -214,7 +214,7 @@ namespace PDFTools
 				Rect scr = Win32API.GetPrimaryScreen();
 				int x = (int)(scr.Left + (scr.Width - ActualWidth) / 2.0);
 				int y = (int)(scr.Top + (scr.Height - ActualHeight) / 2.0);
-				int flags = (int)(Win32API.SWP_NOZORDER | Win32API.SWP_NOSIZE | Win32API.SWP_NOACTIVATE);
+				int flags = (int)(Win32API.SWP.NOZORDER | Win32API.SWP.NOSIZE | Win32API.SWP.NOACTIVATE);
 				Win32API.SetWindowPos(Handle, 0, x, y, 0, 0, (uint)flags);
 			}
 			base.OnSourceInitialized(e);
@@ -302,17 +302,19 @@ namespace PDFTools
 
 				Title = Properties.Resources.TITLE_PDF;
 				int count = 0;
+				// The Progress callback counts every match. Only names whose extension starts
+				// with ".pdf" are kept, and the title shows kept/seen with thousand
+				// separators. Made on this thread, it runs here in order, all before the await
+				// below returns.
+				var prg = new Progress<string>(file =>
+				{
+					if (Path.GetExtension(file).ToLower().StartsWith(".pdf")) vPDFList.Add(file);
+					++count;
+					Dispatcher.InvokeAsync(() => Title = $"{Properties.Resources.TITLE_PDF}: {vPDFList.Count:#,0}/{count:#,0}");
+				});
 				await Task.Run(() =>
 				{	// Run on a separate thread
-					// The Progress callback counts every match. Only names whose extension starts
-					// with ".pdf" are kept, and the title shows kept/seen with thousand
-					// separators.
-					return sch.SearchAsync(new DirectoryInfo(strPath), strSearch, new Progress<string>(file =>
-					{
-						if (Path.GetExtension(file).ToLower().StartsWith(".pdf")) vPDFList.Add(file);
-						++count;
-						Dispatcher.InvokeAsync(() => Title = $"{Properties.Resources.TITLE_PDF}: {vPDFList.Count:#,0}/{count:#,0}");
-					}));
+					return sch.SearchAsync(new DirectoryInfo(strPath), strSearch, prg);
 				});
 				AppTitle();
 

@@ -21,8 +21,9 @@ namespace PDFTools
         public static string TipMsg { get; set; }
         public static Point LeftTop { get; set; } = new Point(-1, -1);
         public static string RingCol { get; set; }
+        public Func<bool> StopFunc { get; set; } // 呼び出し元の停止処理（true で停止）
 
-        bool _bStop; // stopBtn_Clickにて「停止しますか？ [はい]」と答え
+        bool _bStop; // stopBtn_Clickにて StopFunc が true を返した
         bool _bWait; // stopBtn_Clickにて操作中は
         IntPtr Handle=> new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
@@ -120,13 +121,8 @@ namespace PDFTools
 
             // Hidden操作完了を待つ（UI操作のため）
             await Task.Delay(10);
-            // UIスレッドでダイアログ操作
-            System.Windows.Application.Current.Dispatcher.Invoke(() =>
-            {
-                Window mainWin = System.Windows.Application.Current.MainWindow;
-                // 6 is the Yes result (IDYES).
-                _bStop = 6 == (int)MsgBox.Show(mainWin, StopMsg, mainWin.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
-            });
+            // 呼び出し元の停止処理（確認はその中でUIスレッドにて行う）
+            _bStop = StopFunc();
             if (_bStop)
             {
                 // はい
@@ -157,12 +153,17 @@ namespace PDFTools
     }
 
     /// <summary>
+    /// The ring of a job; the value is PopupRing.Type's (1: LoadingArc, 2: LoadingSolidRing).
+    /// </summary>
+    public enum RingType { File = 1, Solid = 2 }
+
+    /// <summary>
     /// 使い方
     /// 1.  呼び出し元で　PopupTask pt=new PopupTask();
-    /// 2.  処理開始前   pt.Start(Window);
+    /// 2.  処理開始前   pt.Start(Window, 停止処理[, RingType]);
     /// ------------------------------------------------
-    /// 3-1 終了         pt.End();
-    /// 3-2 強制終了     pt.Stop(); → bool b =await p.isStop(); → pt.End();
+    /// 3-1 終了         await pt.End();
+    /// 3-2 強制終了     pt.Stop(); → bool b =await p.isStop(); → await pt.End();
     /// ------------------------------------------------
     /// </summary>
 
@@ -178,10 +179,11 @@ namespace PDFTools
             return await _win.isStop();
         }
 
-        // 呼び出し元
-        public void Start(Window main)
+        // 呼び出し元（stop: 停止ボタン, Esc/S, Stop() で呼ばれ、true でリングを閉じる）
+        public void Start(Window main, Func<bool> stop, RingType type = RingType.Solid)
         {
             if (_thr != null) return;
+            PopupRing.Type = (int)type;
 
             // start前にmainの最前面を解除
             _main = new System.Windows.Interop.WindowInteropHelper(main).Handle;
@@ -199,6 +201,7 @@ namespace PDFTools
             {
                 Type t = (Type)state;
                 _win = Activator.CreateInstance(t) as PopupRing;
+                _win.StopFunc = stop;
                 PopupRing.LeftTop = leftTop;
 
                 _win.Show();
@@ -219,7 +222,7 @@ namespace PDFTools
 
         }
         // 呼び出し元
-        public async void End()
+        public async Task End()
         {
             if (_thr != null && _thr.IsAlive && _win != null)
                 await _win.Dispatcher.BeginInvoke(new Action(() => { _win.Close(); }));

@@ -173,7 +173,9 @@ namespace PDFTools
 				AllowDrop = false;
 				Controlls(false);
 				int count = 0;
-				await Task.Run(() => sch.SearchAsync(new DirectoryInfo(strPath), strSearch, new Progress<string>((file) =>
+				// Made on this thread, the callback runs here in order, all before the await below
+				// returns.
+				var prg = new Progress<string>((file) =>
 				{
 					if (App.ImageExt( Path.GetExtension(file).ToLower()) )
 					{
@@ -183,7 +185,8 @@ namespace PDFTools
 					// example "1,234/5,000".
 					count++;
 					Dispatcher.InvokeAsync(() => Title = $"{Properties.Resources.TITLE_IMG}: {vIMGList.Count:#,0}/{count:#,0}");
-				})) );
+				});
+				await Task.Run(() => sch.SearchAsync(new DirectoryInfo(strPath), strSearch, prg));
 				Title = Properties.Resources.TITLE_IMG;
 				Controlls(true);
 				AllowDrop = true;
@@ -587,7 +590,7 @@ namespace PDFTools
 		}
 		private void Move_Button(object sender, RoutedEventArgs e)
 		{
-			Win32API.SendMessage(Handle, Consts.WM_SYSCOMMAND, new IntPtr(Consts.SC_KEYMENU), IntPtr.Zero);
+			Win32API.SendMessage(Handle, Consts.WM_SYSCOMMAND, new IntPtr(Consts.SC_MOVE), IntPtr.Zero);
 		}
 		private void Version_Button(object sender, RoutedEventArgs e)
 		{

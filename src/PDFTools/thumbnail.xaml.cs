@@ -261,7 +261,7 @@ namespace PDFTools
 						Title = Properties.Resources.M_ThumPath,
 						SelectedPath = App.OutPath,
 					};
-					if (FolderResult.Ok != dlg.ShowDialog(this))
+					if (FolderResult.OK != dlg.ShowDialog(this))
 					{
 						return false;
 					}
