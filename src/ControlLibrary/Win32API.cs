@@ -197,7 +197,7 @@ namespace ControlLibrary
         /// </summary>
         public static bool Execute(Window window, string verb, string file, string args, string dir, ShowCommands show)
         {
-            IntPtr hwnd = null == window ? IntPtr.Zero : new WindowInteropHelper(window).Handle;
+            IntPtr hwnd = new WindowInteropHelper(window).Handle;
             return 32 < (long)ShellExecute(hwnd, verb, file, args, dir, (int)show);
         } // Execute
     } // Win32API
