@@ -106,12 +106,12 @@ namespace PDFTools
                     ext = Path.GetExtension(ShortCut.GetLinkFile(file)).ToLower();
                 if (".pdf" == ext)
                 {
-                    vPDFList.Add(file);
+                    vPDFList.Add(Path.GetFullPath(file));
                     return true;
                 }
                 else if (AppType.IMG == _appType && ImageExt(ext))
                 {
-                    vIMGList.Add(file);
+                    vIMGList.Add(Path.GetFullPath(file));
                     return true;
                 }
                 return false;
@@ -181,16 +181,16 @@ namespace PDFTools
                         case "/pdf:":
                             // The original-case argument is sliced so paths keep their case; only
                             // the prefix test uses the lowered copy.
-                            PDFPath = arg.Substring(5);
+                            PDFPath = Path.GetFullPath(arg.Substring(5));
                             continue;
                         case "/log:":
-                            LogFile = arg.Substring(5);
+                            LogFile = "no" == argl.Substring(5) ? arg.Substring(5) : Path.GetFullPath(arg.Substring(5));
                             continue;
                         case "/img:":
-                            ImgPath = arg.Substring(5);
+                            _appType = AppType.IMG; ImgPath = Path.GetFullPath(arg.Substring(5));
                             continue;
                         case "/out:":
-                            output = arg.Substring(5);
+                            output = Path.GetFullPath(arg.Substring(5));
                             continue;
                     }
                 }
@@ -282,21 +282,21 @@ namespace PDFTools
                         // treated as a command name, thumbnail path or dropped file.
                         if (isPDF)
                         {
-                            PDFPath = arg; isPDF = false;
+                            PDFPath = Path.GetFullPath(arg); isPDF = false;
                         }
                         else if (isOut)
                         {
-                            output = arg; isOut = false;
+                            output = Path.GetFullPath(arg); isOut = false;
                         }
                         else if (isLog)
                         {
-                            LogFile = arg; isLog = false;
+                            LogFile = "no" == argl ? arg : Path.GetFullPath(arg); isLog = false;
                         }
                         else if (isImg)
                         {
                             // A "/img" value also switches the mode to image conversion, whatever
                             // mode flag came earlier.
-                            _appType = AppType.IMG; ImgPath = arg; isImg = false;
+                            _appType = AppType.IMG; ImgPath = Path.GetFullPath(arg); isImg = false;
                         }
                         else if (isName)
                         {
@@ -310,7 +310,7 @@ namespace PDFTools
                         }
                         else if (AppType.THM == _appType)
                         {
-                            ThumPath = arg;
+                            ThumPath = Path.GetFullPath(arg);
                         }
                         else if (CheckFile(arg))
                         {

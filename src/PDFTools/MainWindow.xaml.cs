@@ -782,9 +782,9 @@ namespace PDFTools
 		/// <param name="msg">Conversion notification message</param>
 		private void OnOutputNotify(string msg)
 		{
-			// When a fixed type is chosen, the path the DLL reports has its extension replaced
-			// with that type's extension, so _vConvList holds the final file names. With UNKNOWN
-			// ("Original"), the path is kept as reported.
+			// When one of the four fixed types is chosen, the path the DLL reports has its extension
+			// replaced with that type's extension, so _vConvList holds the final file names. With
+			// any other type, the path is kept as reported.
 			if (ImageType.UNKNOWN != ImgType)
 			{
 				// Overwrite extension with specified extension
@@ -798,7 +798,8 @@ namespace PDFTools
 					case ImageType.PNG: ext = ".png"; break;
 					case ImageType.BITMAP: ext = ".bmp"; break;
 				}
-				msg = Path.Combine(dirName, fileName + ext);
+				if (!string.IsNullOrEmpty(ext))
+					msg = Path.Combine(dirName, fileName + ext);
 			}
 			// This runs on whatever thread the DLL calls back on, which is the PDFConvert worker
 			// while PDF_Images is running.

@@ -51,7 +51,7 @@ namespace PDFTools
 				case ImageType.JPEG: JPG.IsChecked = true; break;
 					case ImageType.GIF:  GIF.IsChecked = true; break;
 				case ImageType.PNG: PNG.IsChecked = true; break;
-					default: BMP.IsChecked = true; break;
+					case ImageType.BITMAP: BMP.IsChecked = true; break;
 			}
 			outPath.Text = App.ImgOutPath;
 			writeChk.IsChecked = App.OverWrite;
