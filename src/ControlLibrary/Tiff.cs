@@ -7,13 +7,13 @@ namespace ControlLibrary
     class Tiff
     {
         /// <summary>
-        /// Only the first frame is returned. With the default cache option the stream must stay
-        /// readable.
+        /// Only the first frame is returned. The frames are read on load, so the file is closed
+        /// on return.
         /// </summary>
         public static ImageSource Convert(string file)
         {
-            Stream istream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
-            var decoder = new TiffBitmapDecoder(istream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            using Stream istream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
+            var decoder = new TiffBitmapDecoder(istream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             return decoder.Frames[0];
         }
 

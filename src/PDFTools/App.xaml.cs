@@ -625,17 +625,14 @@ namespace PDFTools
                 // The files are closed before their lengths are read so the output is flushed.
                 CloseFile();
 
-                // Output is only copied and opened when the tool returns non-zero; a successful
-                // run leaves it in the temp files.
-                if (0 == code)
-                    return 0;       // 処理エラー無し
-
+                // Output is copied and opened whatever the tool returns, so a successful info or
+                // text run shows its output too.
                 // ライブラリ出力ファイル
                 FileInfo stdInfo = new FileInfo(_stdTemp);
                 if (!quietMode && 0 < stdInfo.Length)
                 {
                     string outFile = OutPath + "\\PdfCommand.txt";
-                    // Each failed run overwrites the same PdfCommand.txt and PdfError.txt in
+                    // Each run overwrites the same PdfCommand.txt and PdfError.txt in
                     // OutPath and opens them with the default handler.
                     File.Copy(_stdTemp, outFile, true);
                     _ = Process.Start(new ProcessStartInfo(outFile) { UseShellExecute = true });

@@ -218,10 +218,10 @@ namespace PDFTools
             string option = tb.Text.Trim();
             string file = FileSpaceCheck(PDFfile.Text);
             string other = Other.Text.Trim();
-            string arg = string.Empty;
+            string arg = GetOption(comd);
 
             // Only an OptionN box has an index in the settings, N-1 (see GetOption). The file and
-            // Other boxes get -1 and leave the option part blank.
+            // Other boxes get -1 and keep the selected tool's options.
             int idx = tb.Name.StartsWith("Option") ? int.Parse(tb.Name.Substring(6)) - 1 : -1;
             if (0 <= idx) {
                 // Edits in another tool's box leave the tooltip alone, so it always shows the

@@ -195,6 +195,7 @@ namespace PDFTools
             // touch main; PopupRing.LeftTop is static and is set inside the thread before the
             // window is constructed into its SourceInitialized.
             Point leftTop = main.PointToScreen(new Point(0, 0));
+            _win = null;
             // The popup gets its own STA thread and Dispatcher.Run loop so the ring keeps
             // animating while the caller's UI thread is busy with the document task.
             _thr = new(state =>
@@ -211,6 +212,8 @@ namespace PDFTools
             // As a background thread it never keeps the process alive if End is not called.
             _thr.IsBackground = true;
             _thr.Start(typeof(PopupRing));
+            // Stop and isStop act on the window, so Start returns once the popup thread has made it.
+            SpinWait.SpinUntil(() => null != _win || !_thr.IsAlive);
         }
 
         // 呼び出し元
@@ -225,8 +228,9 @@ namespace PDFTools
         public async Task End()
         {
             if (_thr != null && _thr.IsAlive && _win != null)
-                await _win.Dispatcher.BeginInvoke(new Action(() => { _win.Close(); }));
-            // Clearing _thr lets Start be called again and makes isAlive false.
+                await _win.Dispatcher.BeginInvoke(new Action(() => { _win.Close(); _win.Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Normal); }));
+            // The shutdown ends the popup thread's Dispatcher.Run; clearing _thr lets Start be
+            // called again and makes isAlive false.
             _thr = null;
             // close後にmainを最前面に
             Win32API.SetWindowPos(_main, -1, 0, 0, 0, 0, 0x0001 | 0x0002);

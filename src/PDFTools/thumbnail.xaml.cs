@@ -284,8 +284,9 @@ namespace PDFTools
 				}
 				return true;
 			}
-			catch
+			catch (Exception ex)
 			{
+				MsgBox.PopupTip(this, ex.Message, Colors.Beige, Colors.Red);
 			}
 			return false;
 		}
@@ -538,8 +539,9 @@ namespace PDFTools
 				var info = new ImageInfo((this.listView.SelectedItem as ImageInfo).Original);
 				Clipboard.SetImage((BitmapSource)info.Screen);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MsgBox.PopupTip(this, ex.Message, Colors.Beige, Colors.Red);
 			}
 		}
 

@@ -241,7 +241,7 @@ namespace PDFTools.Properties
                 // OpenSubKey returns null when the key is absent, and the resulting
                 // NullReferenceException is what signals "no old settings". A value of the wrong
                 // type throws InvalidCastException, which is not caught here.
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regPath);
+                using RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regPath);
                 outPath = (string)regKey.GetValue("OutPath");
                 nDivide = (int)regKey.GetValue("Divide");
                 regKey.Close();
@@ -270,7 +270,7 @@ namespace PDFTools.Properties
             {
                 // Same absence check as the other overload. All three values must exist, or the
                 // import is abandoned.
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regPath);
+                using RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regPath);
                 outPath = (string)regKey.GetValue("OutPath");
                 outType = (int)regKey.GetValue("OutType");
                 overWrite = (int)regKey.GetValue("OverWrite");
