@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Timers;
-using ControlLibrary;
-
 namespace PDFTools
 {
     #region 定数
