@@ -113,8 +113,7 @@ namespace PDFTools
 
         private void Move_Button(object sender, RoutedEventArgs e)
         {
-            // WM_SYSCOMMAND, SC_MOVE
-            Win32API.SendMessage(this.Handle, 0x0112, new System.IntPtr(0xF010), System.IntPtr.Zero);
+            Win32API.SendMessage(this.Handle, Consts.WM_SYSCOMMAND, new System.IntPtr(Consts.SC_MOVE), System.IntPtr.Zero);
         }
 
         private void Version_Button(object sender, RoutedEventArgs e)

@@ -872,8 +872,7 @@ namespace PDFTools
 		/// <param name="e">Event data</param>
 		private void Move_Button(object sender, RoutedEventArgs e)
 		{
-			// WM_SYSCOMMAND, SC_MOVE
-			Win32API.SendMessage(Handle, 0x0112, new IntPtr(0xF010), new IntPtr(0));
+			Win32API.SendMessage(Handle, Consts.WM_SYSCOMMAND, new IntPtr(Consts.SC_MOVE), IntPtr.Zero);
 		}
 
 		/// <summary>

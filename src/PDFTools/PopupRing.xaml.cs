@@ -56,9 +56,8 @@ namespace PDFTools
                     x = (int)(wa.Left + (wa.Width - ActualWidth * scale) / 2);
                     y = (int)(wa.Top + (wa.Height - ActualHeight * scale) / 2);
                 }
-                // HWND_TOPMOST (-1) with SWP_NOSIZE (1) moves the window and keeps it above
-                // others.
-                Win32API.SetWindowPos(Handle, -1, x, y, 0, 0, 1);
+                // HWND_TOPMOST (-1) with NOSIZE moves the window and keeps it above others.
+                Win32API.SetWindowPos(Handle, -1, x, y, 0, 0, (uint)Win32API.SWP.NOSIZE);
 
                 // システムメニューを削除する
                 uint wl = (uint)Win32API.GetWindowLongPtr(Handle, -16);
