@@ -20,7 +20,7 @@ namespace ControlLibrary
         /// Shows the icon, title (with the version), copyright and the URL as a link, modal over
         /// the owner window; note, when given, is one more line.
         /// </summary>
-        public bool? Show3(IntPtr owner, string note)
+        public bool? ShowDialog(IntPtr owner, string note)
         {
             var text = new StackPanel { Margin = new Thickness(12, 0, 0, 0) };
             text.Children.Add(new TextBlock { Text = _info.Title, FontWeight = FontWeights.Bold });
@@ -49,6 +49,6 @@ namespace ControlLibrary
             };
             new WindowInteropHelper(dialog).Owner = owner;
             return dialog.ShowDialog();
-        } // Show3
+        } // ShowDialog
     } // AboutDialog
 }

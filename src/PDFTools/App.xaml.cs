@@ -706,7 +706,7 @@ namespace PDFTools
             VerInfo.Copyright = "Copyright 2014-2026.";
             VerInfo.IconImage = new BitmapImage(iconUri);
             AboutDialog ad = new AboutDialog(VerInfo);
-            _ = ad.Show3(hwnd, null);
+            _ = ad.ShowDialog(hwnd, null);
         }
     }
 

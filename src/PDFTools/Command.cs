@@ -28,7 +28,7 @@ namespace PDFTools
         public Command()
         {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(Command_Loaded);
             Title = PDFTools.Properties.Resources.TITLE_CMD;
 
             // Fills the option boxes before a radio button is checked, so the Checked handler
@@ -49,7 +49,7 @@ namespace PDFTools
             }
         }
 
-        void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        void Command_Loaded(object sender, RoutedEventArgs e)
         {
             _Theme.Setup(this, false, true, false);
             System.Windows.Interop.HwndSource.FromHwnd(this.Handle).AddHook(new System.Windows.Interop.HwndSourceHook(this.WndProc));

@@ -36,8 +36,8 @@ namespace PDFTools
 		private CancellationTokenSource Cts = new CancellationTokenSource(); // Conversion cancellation
 		/// <summary>
 		/// Holding the delegate in a field keeps it reachable while native code keeps the function
-		/// pointer registered at 169. A local delegate could be collected, and the DLL would then
-		/// call into freed memory.
+		/// pointer registered by NotifyCallback. A local delegate could be collected, and the DLL
+		/// would then call into freed memory.
 		/// </summary>
 		private MsgNotify? _msgNotify;                          // Notify DLL callback (PDFTools64.dll), prevent garbage collection
 		private ImageType ImgType;                              // Selected image type
@@ -415,13 +415,13 @@ namespace PDFTools
 			}
 			else if (Key.F4 == e.Key)
 			{
-				// Convert PDF to images and save to command line specified output path
+				// Open the Xpdf command runner
 				await App.Convert(AppType.CMD);
 				e.Handled = true;
 			}
 			else if (Key.F5 == e.Key)
 			{
-				// Convert PDF to images and save to specified output path
+				// Open the image converter
 				await App.Convert(AppType.IMG);
 				e.Handled = true;
 			}

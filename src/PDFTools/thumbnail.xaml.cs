@@ -181,7 +181,7 @@ namespace PDFTools
 
 			switch (e.Key)
 			{
-			case Key.F4: // File conv
+			case Key.F4: // Scan a folder
 				await this.Convert(null);
 				e.Handled = true;
 				break;
@@ -232,11 +232,11 @@ namespace PDFTools
 				{
 					// The received text is an AppType number; text that does not parse is still
 					// marked handled but ignored.
-					if (int.TryParse(Win32API.ReceiveString(lParam), out var level))
+					if (int.TryParse(Win32API.ReceiveString(lParam), out var type))
 					{
 						_ = this.Dispatcher.InvokeAsync(async () =>
 						{
-							await App.Convert((AppType)level, null);
+							await App.Convert((AppType)type, null);
 						});
 					}
 					handled = true;
@@ -351,8 +351,8 @@ namespace PDFTools
 			this.cmbSize.IsEnabled = false;
 			this.btnCopy.IsEnabled = false;
 
-			string[] c = new string[0];
-			ImageInfo[] v = new ImageInfo[0];
+			string[] sizes = new string[0];
+			ImageInfo[] sorted = new ImageInfo[0];
 			// Runs off the UI thread, but each ImageInfo is built through dispatcher.Invoke, so
 			// decoding and the _vList writes happen on the UI thread; the task only paces the loop
 			// and reports progress.
@@ -395,8 +395,8 @@ namespace PDFTools
 					}
 					// Sorted by width then height, both descending, so the size list runs from
 					// largest to smallest, e.g. 1920x1080 before 1920x800 before 640x480.
-					v = this._vList.OrderByDescending(x => x.Width).ThenByDescending(x => x.Height).ToArray();
-					c = v.GroupBy(x => $"{x.Width}x{x.Height}").Select(x => $"{x.Key}").ToArray();
+					sorted = this._vList.OrderByDescending(x => x.Width).ThenByDescending(x => x.Height).ToArray();
+					sizes = sorted.GroupBy(x => $"{x.Width}x{x.Height}").Select(x => $"{x.Key}").ToArray();
 					return true;
 				}
 				catch (Exception ex)
@@ -411,7 +411,7 @@ namespace PDFTools
 			con.Signal();
 			if(await ret)
 			{
-				foreach (var size in c)
+				foreach (var size in sizes)
 				{
 					this.cmbSize.Items.Add(size);
 				}
