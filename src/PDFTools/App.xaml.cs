@@ -134,7 +134,6 @@ namespace PDFTools
             string name = string.Empty;
             string output = string.Empty;
             bool isAppFirst = true;
-            bool isCmd = false;
             bool isPDF = false;
             bool isOut = false;
             bool isLog = false;

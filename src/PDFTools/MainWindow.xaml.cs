@@ -214,8 +214,7 @@ namespace PDFTools
 				Rect scr = Win32API.GetPrimaryScreen();
 				int x = (int)(scr.Left + (scr.Width - ActualWidth) / 2.0);
 				int y = (int)(scr.Top + (scr.Height - ActualHeight) / 2.0);
-				int flags = (int)(Win32API.SWP.NOZORDER | Win32API.SWP.NOSIZE | Win32API.SWP.NOACTIVATE);
-				Win32API.SetWindowPos(Handle, 0, x, y, 0, 0, (uint)flags);
+				Win32API.SetWindowPos(Handle, 0, x, y, 0, 0, (uint)(Win32API.SWP.NOZORDER | Win32API.SWP.NOSIZE | Win32API.SWP.NOACTIVATE));
 			}
 			base.OnSourceInitialized(e);
 		}

@@ -83,10 +83,10 @@ namespace PDFTools
             {
                 0 => (LoadingRingBase)new LoadingDottedRing(),
                 1 => new LoadingArc(),
-                _ => (LoadingRingBase)new LoadingSolidRing()
+                _ => new LoadingSolidRing()
             };
             if (!string.IsNullOrEmpty(RingCol))
-                loader.RingFill = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString(RingCol));
+                loader.RingFill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(RingCol));
             Grid grid = Content as Grid;
             loader.Margin = new Thickness(5);
             loader.Width = loader.Height = SizeHW;

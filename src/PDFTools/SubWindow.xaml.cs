@@ -227,7 +227,7 @@ namespace PDFTools
 			if (Key.F3 == e.Key)
 			{
 				// Control+F3 passes true to SendToFile and plain F3 passes false.
-				App.SendToFile(1, @"/ImageConv", Keyboard.Modifiers == ModifierKeys.Control ? true: false, this);
+				App.SendToFile(1, @"/ImageConv", Keyboard.Modifiers == ModifierKeys.Control, this);
 				e.Handled = true;
 				return;
 			}
@@ -474,7 +474,7 @@ namespace PDFTools
 			{
 				App.ImgType = ImageType.BITMAP;
 			}
-			await Dispatcher.InvokeAsync(new Action(() => _loging.CopyLogFile(this, Properties.Resources.TITLE_IMG )));
+			await Dispatcher.InvokeAsync(() => _loging.CopyLogFile(this, Properties.Resources.TITLE_IMG ));
 		}
 
 		public async Task Convert(List<string> vFiles)

@@ -63,7 +63,7 @@ namespace PDFTools
 			this.DManager = new DragManager(this);
 		}
 
-		private async void Thumbnail_Loaded(object sender, RoutedEventArgs e)
+		private void Thumbnail_Loaded(object sender, RoutedEventArgs e)
 		{
 			this._Theme.Setup(this, false, true);
 			HwndSource source = HwndSource.FromHwnd(this.Handle);
@@ -137,8 +137,7 @@ namespace PDFTools
 		public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)
 		{
 			CustomPopupPlacement placement = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical);
-			CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[] { placement };
-			return ttplaces;
+			return new CustomPopupPlacement[] { placement };
 		}
 
 		private void ShowContextMenu()
@@ -307,8 +306,6 @@ namespace PDFTools
 			this.Loading.IsIndeterminate = true;
 			this.Loading.LoadingText = string.Empty;
 			var dispatcher = Application.Current.Dispatcher;
-			var stw = new Stopwatch();
-			stw.Start();
 
 			var clt = new CancellationTokenSource();
 			var con = new CountdownEvent(1);
@@ -377,10 +374,7 @@ namespace PDFTools
 						// n is a double so the division is not integer; with 40 files the 10th
 						// reports 25%.
 						var progress = (++n / total) * 100;
-						dispatcher.Invoke(() =>
-						{
-							return this.Loading.LoadingText = $"{progress:F0}%";
-						});
+						dispatcher.Invoke(() => this.Loading.LoadingText = $"{progress:F0}%");
 						// Returns at once unless the stop handler has Reset the event; a cancel is
 						// checked only after this point, once per file.
 						con.Wait();
@@ -439,7 +433,6 @@ namespace PDFTools
 			this.btnClose.Content = ControlLibrary.Properties.Resources.M_Close;
 			this.btnClose.Click += this.CloseBtn_Click;
 
-			stw.Stop();
 			this.isSearching = false;
 		}
 
