@@ -225,9 +225,6 @@ namespace PDFTools
                         isClose = true;
                         continue;
                     case "/jpg":
-                        // Only the first argument is tested for a raw Xpdf tool name; once one is
-                        // taken, every later argument is appended to vCMDList as-is and is never
-                        // parsed as an option.
                         imageType = ImageType.JPEG;
                         continue;
                     case "/gif":

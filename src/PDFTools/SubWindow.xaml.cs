@@ -49,9 +49,9 @@ namespace PDFTools
 			switch (App.ImgType)
 			{
 				case ImageType.JPEG: JPG.IsChecked = true; break;
-					case ImageType.GIF:  GIF.IsChecked = true; break;
+				case ImageType.GIF: GIF.IsChecked = true; break;
 				case ImageType.PNG: PNG.IsChecked = true; break;
-					case ImageType.BITMAP: BMP.IsChecked = true; break;
+				case ImageType.BITMAP: BMP.IsChecked = true; break;
 			}
 			outPath.Text = App.ImgOutPath;
 			writeChk.IsChecked = App.OverWrite;
